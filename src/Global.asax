@@ -1,0 +1,1 @@
+<%@ Application Inherits="ca.PriveRen.BraleRix.Website.MvcApplication" Language="C#" %>
