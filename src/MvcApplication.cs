@@ -26,6 +26,7 @@ namespace ca.PriveRen.BraleRix.Website
         }
 
         protected void Application_Start() {
+            DataAccess.Database.CreateIfMissing();
             AreaRegistration.RegisterAllAreas();
             RegisterGlobalFilters(GlobalFilters.Filters);
             RegisterRoutes(RouteTable.Routes);
