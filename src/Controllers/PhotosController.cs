@@ -33,7 +33,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
             {
                 RecordFactory.PhotoListHelper.Save(model, null);
                 
-                return Redirect(Url.RouteUrl(new { controller = "Records", action = "EditHistory", recordId = recordId }) + "#" + photoDivId);
+                return Redirect(Url.RouteUrl(new { controller = "Records", action = "EditHistory", id = recordId }) + "#" + photoDivId);
             }
             return View(model);
         }

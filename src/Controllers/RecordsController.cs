@@ -294,7 +294,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
                             Caption = "Please enter a caption",
                             RecordId = recordId
                         };
-                        item.MaleLotNumber = model.Record.ParentLotNumFemale;
+                        item.FemaleLotNumber = model.Record.ParentLotNumFemale;
 
                         RecordFactory.PhotoListHelper.Save(item);
                     }
