@@ -163,6 +163,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
             {
                 if (ScoutFactory.Activate(id) > 0)
                 {
+                    CacheClass.DeleteItem("ScoutList");
                     return RedirectToAction("InActive", new { message = "Scout has been Re-activated and is Available for use!" });
                 }
                 else
@@ -183,6 +184,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
             {
                 if (ScoutFactory.Deactivate(id) > 0)
                 {
+                    CacheClass.DeleteItem("ScoutList");
                     return RedirectToAction("Index", new { message = "Scout has been De-activated and removed from current reports!" });
                 }
                 else
@@ -301,6 +303,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
             {
                 if (ScoutFactory.DeleteBundle(id) > 0)
                 {
+                    CacheClass.DeleteItem("ScoutBundleList");
                     return RedirectToAction("Index", new { message = "The bundle has been deleted!" });
                 }
                 else
