@@ -7,6 +7,9 @@ CREATE TABLE Users (pId TEXT PRIMARY KEY, Username TEXT NOT NULL, ApplicationNam
     IsOnLine BIT, IsLockedOut BIT, LastLockedOutDate DATETIME, FailedPasswordAttemptCount INTEGER,
     FailedPasswordAttemptWindowStart DATETIME, FailedPasswordAnswerAttemptCount INTEGER,
     FailedPasswordAnswerAttemptWindowStart DATETIME);
+-- accounts are created without a password answer; the provider's ResetPassword reads it as a string
+CREATE TRIGGER UsersPasswordAnswer AFTER INSERT ON Users WHEN NEW.PasswordAnswer IS NULL
+BEGIN UPDATE Users SET PasswordAnswer = '' WHERE pId = NEW.pId; END;
 CREATE TABLE Roles (Rolename TEXT NOT NULL, ApplicationName TEXT NOT NULL, PRIMARY KEY (Rolename, ApplicationName));
 CREATE TABLE UsersInRoles (Username TEXT NOT NULL, Rolename TEXT NOT NULL, ApplicationName TEXT NOT NULL,
     PRIMARY KEY (Username, Rolename, ApplicationName));
