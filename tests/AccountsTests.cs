@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -54,10 +55,16 @@ public class AccountsTests
         var other = new Site();
         await other.LogOn(admin, Pwd);
         Assert.Contains("You are not authorized to use this", await other.Get("Accounts/ResetPassword/" + client));
-        var html = await sa.Get("Accounts/ResetPassword/" + client);
-        var pwd = Regex.Match(html, "New password: (.*?)</div>").Groups[1].Value;
-        Assert.True(pwd != "", html);
+        // reset until the new password holds markup ("<" and a letter), which request validation refuses by default
+        string html = "", pwd = "";
+        for (int i = 0; i < 300 && !Regex.IsMatch(pwd, "<[A-Za-z]"); i++)
+            pwd = WebUtility.HtmlDecode(Regex.Match(html = await sa.Get("Accounts/ResetPassword/" + client), "New password: (.*?)</div>").Groups[1].Value);
+        Assert.Matches("<[A-Za-z]", pwd);
+        Assert.DoesNotContain(pwd, html);
         Assert.True(await SignsIn(client, pwd));
+        var site = new Site();
+        await site.LogOn(client, pwd);
+        Assert.Contains("changed successfully", await site.Post("Accounts/ChangePassword", ("OldPassword", pwd), ("NewPassword", "New!5678")));
     }
 
     [Fact]
@@ -96,11 +103,15 @@ public class AccountsTests
     {
         var sa = await Site.SuperAdmin();
         var (name, id) = await CreateAccount(sa, "Client");
+        await Rec.Scout(sa); // Records/Create needs an active scout
+        Assert.Contains($"value=\"{id}\"", await sa.Get("Records/Create"));
         Assert.Contains("successfully deleted", await sa.Get("Accounts/Delete/" + id));
         Assert.Contains("Accounts/UnDelete/" + id, await sa.Get("Accounts/Deleted"));
+        Assert.DoesNotContain($"value=\"{id}\"", await sa.Get("Records/Create"));
         Assert.False(await SignsIn(name, Pwd));
         Assert.Contains("successfully undeleted", await sa.Get("Accounts/UnDelete/" + id));
         Assert.Contains("Accounts/Delete/" + id, await sa.Get("Accounts/Index"));
+        Assert.Contains($"value=\"{id}\"", await sa.Get("Records/Create"));
         Assert.True(await SignsIn(name, Pwd));
     }
 }

@@ -11,6 +11,7 @@ namespace ca.PriveRen.BraleRix.Common
 
         [Required]
         [DataType(DataType.Password)]
+        [AllowHtml]
         public string Password { get; set; }
 
         public bool RememberMe { get; set; }
@@ -20,6 +21,7 @@ namespace ca.PriveRen.BraleRix.Common
     {
         [Required]
         [DataType(DataType.Password)]
+        [AllowHtml]
         public string OldPassword { get; set; }
 
         [Required]

@@ -360,6 +360,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
                     MembershipUser mummbershipUser = Membership.GetUser(id);
                     mummbershipUser.IsApproved = false;
                     Membership.UpdateUser(mummbershipUser);
+                    CacheClass.DeleteItem(CacheClass.CLIENT_LIST);
                     return RedirectToAction("Index", new { message = "Account has been successfully deleted" });
                 } else {
                     return RedirectToAction("Index", new { message = "Account was not deleted" });
@@ -381,6 +382,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
                     MembershipUser mummbershipUser = Membership.GetUser(id);
                     mummbershipUser.IsApproved = true;
                     Membership.UpdateUser(mummbershipUser);
+                    CacheClass.DeleteItem(CacheClass.CLIENT_LIST);
                     return RedirectToAction("Deleted", new { message = "Account has been successfully undeleted" });
                 }
                 else {
