@@ -123,7 +123,7 @@ public class RecordsTests
         Assert.True(Ticked(html, s2));
     }
 
-    /// <summary>A black greyscale PNG.</summary>
+    /// <summary>A black greyscale PNG, uncompressed (about width × height bytes).</summary>
     static byte[] Png(int width, int height)
     {
         static byte[] Be(int v) => BitConverter.GetBytes(v).Reverse().ToArray();
@@ -135,7 +135,7 @@ public class RecordsTests
             return Be(data.Length).Concat(body).Concat(Be((int)~c));
         }
         var pixels = new MemoryStream();
-        using (var z = new ZLibStream(pixels, CompressionLevel.Fastest, true))
+        using (var z = new ZLibStream(pixels, CompressionLevel.NoCompression, true))
             z.Write(new byte[(width + 1) * height]); // each row: filter byte 0 and its pixels
         return new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }.Concat(Chunk("IHDR", Be(width).Concat(Be(height)).Concat(new byte[] { 8, 0, 0, 0, 0 }).ToArray()))
             .Concat(Chunk("IDAT", pixels.ToArray())).Concat(Chunk("IEND", [])).ToArray();
@@ -147,7 +147,8 @@ public class RecordsTests
         var admin = await Site.SuperAdmin();
         var client = await Rec.Client(admin);
         var r = await Rec.Record(admin, client.Id);
-        var upload = new MultipartFormDataContent { { new StringContent(r.Id.ToString()), "recordId" }, { new ByteArrayContent(Png(200, 1500)), "file", "tall.png" } };
+        // 6 MB, over ASP.NET's default request limit of 4 MB
+        var upload = new MultipartFormDataContent { { new StringContent(r.Id.ToString()), "recordId" }, { new ByteArrayContent(Png(2000, 3000)), "file", "tall.png" } };
         (await admin.Send(new HttpRequestMessage(HttpMethod.Post, "Records/Upload") { Content = upload })).Dispose();
         var html = await admin.Get($"Records/EditHistory/{r.Id}");
         var photo = Regex.Match(html, "photoDivId_([0-9a-f-]{36})").Groups[1].Value;
