@@ -127,6 +127,8 @@ public class SectionsTests
         var list = await client.Get($"records/Weeds/Index/{own}/False");
         Assert.Contains(weed, list);
         Assert.DoesNotContain("/Edit/", list);
+        await Submit(admin, $"records/TrackLogs/Edit/{own}/False", ("HistoryDate", "2026-05-01"), ("Points", "50.1,-97.2;50.2,-97.1"));
+        Assert.DoesNotContain("ViewOnMap", await client.Get($"records/TrackLogs/Index/{own}/False")); // the map is Admin-only
 
         await client.Get($"records/Weeds/Index/{other}/False");
         Assert.Contains("/Records", client.LastUrl);
