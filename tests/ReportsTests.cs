@@ -22,6 +22,8 @@ public class ReportsTests
         ids.Select(i => ("recIdList", i.ToString())).Concat(new[] { ("repName", repName), ("startDate", start), ("endDate", end),
             ("filterCategory", ""), ("filterClient", "") }).ToArray();
 
+    const string Header = "Seed Lot,Section,Date,Details\r\n";
+
     static string[] Lines(string csv) => csv.Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
 
     [Fact]
@@ -40,6 +42,8 @@ public class ReportsTests
         Assert.Contains("Beetle" + a.Lot, await admin.Get("Records/History"));
         var csv = Lines(await admin.Post($"Export/ExportHistory/{a.Id}"));
         Assert.Equal(new[] { "Seed Lot,Section", $"{a.Lot},Insects", $"{a.Lot},Weeds" }, csv.Select(l => string.Join(",", l.Split(',').Take(2))));
+        await admin.Post($"Records/HistorySettings/{a.Id}", ("recordId", a.Id.ToString()), ("columns", "0"), ("startDate", "2010-01-01"), ("endDate", "2010-12-31"));
+        Assert.Equal(Header, await admin.Post($"Export/ExportHistory/{a.Id}"));
     }
 
     [Fact]
@@ -87,6 +91,8 @@ public class ReportsTests
         var csv = Lines(await admin.Post($"Export/ExportSingleSeedLot/{a.Id}"));
         Assert.Equal(4, csv.Length);
         Assert.All(csv.Skip(1), l => Assert.StartsWith(a.Lot + ",", l));
+        var empty = await Rec.Record(admin, "");
+        Assert.Equal(Header, await admin.Post($"Export/ExportSingleSeedLot/{empty.Id}"));
     }
 
     [Fact]

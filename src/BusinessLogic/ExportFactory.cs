@@ -19,13 +19,9 @@ namespace ca.PriveRen.BraleRix.BusinessLogic
             })) + "\r\n";
         }
 
-        /// <summary>The rows with a header, or "" when there are none.</summary>
+        /// <summary>The rows with a header; the header alone when there are none.</summary>
         private static string ToCsv(List<HistoryRowModel> rows)
         {
-            if (rows.Count == 0)
-            {
-                return "";
-            }
             return Csv("Seed Lot", "Section", "Date", "Details")
                 + string.Concat(rows.Select(r => Csv(r.SeedLot, r.Section, r.Date.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), r.Details)));
         }
@@ -46,7 +42,8 @@ namespace ca.PriveRen.BraleRix.BusinessLogic
         public static string GetReport(IPrincipal user, List<int> recIdList, string repName, DateTime startDate, DateTime endDate, List<ColumnModel> columns)
         {
             var ids = recIdList.Where(id => MaySee(user, id));
-            return ToCsv(RecordFactory.GetSectionRows(ids, columns ?? AllColumns(), startDate, endDate, user.IsInRole("Client")));
+            var rows = RecordFactory.GetSectionRows(ids, columns ?? AllColumns(), startDate, endDate, user.IsInRole("Client"));
+            return rows.Count == 0 ? "" : ToCsv(rows);
         }
 
         public static string ExportSingleSeedLot(IPrincipal user, int id)
