@@ -55,7 +55,9 @@ public class SectionsTests
         Assert.Contains(second, list);
         Assert.DoesNotContain(first, list);
 
-        list = await admin.Get($"records/{controller}/Delete/{record}/False/{id}");
+        await admin.Get($"records/{controller}/Delete/{record}/False/{id}"); // a plain link deletes nothing
+        Assert.Contains(second, await admin.Get($"records/{controller}/Index/{record}/False"));
+        list = await admin.Press($"records/{controller}/Index/{record}/False", $"records/{controller}/Delete/{record}/False/{id}");
         Assert.Contains($"records/{controller}/Index/{record}", admin.LastUrl);
         Assert.DoesNotContain(second, list);
     }

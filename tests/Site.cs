@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text.RegularExpressions;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -33,6 +34,15 @@ public class Site
         {
             Content = new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2)))
         });
+
+    /// <summary>Presses the button of the page's form that posts to <paramref name="action"/>, with its hidden inputs
+    /// (the anti-forgery token among them), as a browser does.</summary>
+    public async Task<string> Press(string page, string action)
+    {
+        var form = Regex.Match(await Get(page), $"<form action=\"/{Regex.Escape(action)}\".*?</form>", RegexOptions.Singleline).Value;
+        return await Post(action, Regex.Matches(form, "<input name=\"([^\"]+)\" type=\"hidden\" value=\"([^\"]*)\"")
+            .Select(m => (m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value))).ToArray());
+    }
 
     public async Task<HttpResponseMessage> Send(HttpRequestMessage request)
     {

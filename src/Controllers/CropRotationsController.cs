@@ -54,6 +54,8 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
         [Authorize(Roles = "Admin")]
         // /Information/Delete/5
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(int recordId, bool isFromEdit, int id)
         {
             RecordFactory.DeleteRotation(id);

@@ -66,6 +66,8 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
         [Authorize(Roles = "Admin")]
         // /Information/Delete/GUID
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(int recordId, bool isFromEdit, Guid id)
         {
             RecordFactory.HerbicideDriftListHelper.Delete(id);

@@ -67,6 +67,8 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
             return View(model);
         }
         [Authorize(Roles = "Admin")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(int recordId, bool isFromEdit, Guid id)
         {
             RecordFactory.RogueingOTListHelper.Delete(id);

@@ -66,6 +66,8 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
             return View(model);
         }
         [Authorize(Roles = "Admin")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(int recordId, bool isFromEdit, Guid id)
         {
             RecordFactory.RogueingVCListHelper.Delete(id);

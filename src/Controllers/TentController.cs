@@ -86,6 +86,8 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
         }
 
         [Authorize(Roles = "Admin")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(int recordId, bool isFromEdit, System.Guid id)
         {
             RecordFactory.TentListHelper.Delete(id);

@@ -50,6 +50,8 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
         }
 
         [Authorize(Roles = "Admin")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(int recordId, bool isFromEdit, int id)
         {
 
