@@ -54,13 +54,14 @@ public class AccountsTests
         var (client, _) = await CreateAccount(sa, "Client");
         var other = new Site();
         await other.LogOn(admin, Pwd);
-        Assert.Contains("You are not authorized to use this", await other.Get("Accounts/ResetPassword/" + client));
+        Assert.Contains("You are not authorized to use this", await other.Press("Accounts/ResetPassword/" + client, "Accounts/ResetPassword/" + client));
         // reset until the new password holds markup ("<" and a letter), which request validation refuses by default
         string html = "", pwd = "";
         for (int i = 0; i < 300 && !Regex.IsMatch(pwd, "<[A-Za-z]"); i++)
-            pwd = WebUtility.HtmlDecode(Regex.Match(html = await sa.Get("Accounts/ResetPassword/" + client), "New password: (.*?)</div>").Groups[1].Value);
+            pwd = WebUtility.HtmlDecode(Regex.Match(html = await sa.Press("Accounts/ResetPassword/" + client, "Accounts/ResetPassword/" + client), "New password: (.*?)</div>").Groups[1].Value);
         Assert.Matches("<[A-Za-z]", pwd);
         Assert.DoesNotContain(pwd, html);
+        Assert.Contains("Reset the password of " + client, await sa.Get("Accounts/ResetPassword/" + client)); // a plain link resets nothing
         Assert.True(await SignsIn(client, pwd));
         var site = new Site();
         await site.LogOn(client, pwd);
@@ -105,7 +106,7 @@ public class AccountsTests
         var (name, id) = await CreateAccount(sa, "Client");
         await Rec.Scout(sa); // Records/Create needs an active scout
         Assert.Contains($"value=\"{id}\"", await sa.Get("Records/Create"));
-        Assert.Contains("successfully deleted", await sa.Get("Accounts/Delete/" + id));
+        Assert.Contains("successfully deleted", await sa.Press("Accounts/Index", "Accounts/Delete/" + id));
         Assert.Contains("Accounts/UnDelete/" + id, await sa.Get("Accounts/Deleted"));
         Assert.DoesNotContain($"value=\"{id}\"", await sa.Get("Records/Create"));
         Assert.False(await SignsIn(name, Pwd));

@@ -91,6 +91,15 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
 
         [HttpGet]
         [Authorize]
+        [ActionName("ResetPassword")]
+        public ActionResult ConfirmResetPassword()
+        {
+            return View("ResetPassword");
+        }
+
+        [HttpPost]
+        [ValidateAntiForgeryToken]
+        [Authorize]
         public ActionResult ResetPassword(string id) {
             if (User.Identity.Name.ToLower() != "superadmin") {
                 ViewBag.msg = "You are not authorized to use this";
@@ -330,12 +339,12 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
 
                     Roles.RemoveUserFromRoles(mummbershipUser.UserName, Roles.GetRolesForUser(mummbershipUser.UserName));
                     Roles.AddUserToRole(mummbershipUser.UserName, (string)model.role);
+                    CacheClass.DeleteItem(CacheClass.CLIENT_LIST);
 
                     if (model.UserName == User.Identity.Name)
                     {
                         return RedirectToAction("LogOff");
                     }
-                    CacheClass.DeleteItem(CacheClass.CLIENT_LIST);
                     return RedirectToAction("Index", new { message = "The user has been successfully updated" });
                 }
                 return View(model);
@@ -351,6 +360,8 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
         // **************************************
 
         [Authorize(Roles="Admin")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(Guid id)
         {
             try
