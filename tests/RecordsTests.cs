@@ -86,7 +86,10 @@ public class RecordsTests
     public async Task ArchiveAndUnarchiveMoveTheRecordBetweenLists()
     {
         var admin = await Site.SuperAdmin();
-        var r = await Rec.Record(admin, (await Rec.Client(admin)).Id);
+        var client = await Rec.Client(admin);
+        var r = await Rec.Record(admin, client.Id);
+        await (await Rec.LogOn(client.Name)).Get($"Records/Archive/{r.Guid}"); // Admins alone archive
+        Assert.Contains(r.Lot, await admin.Get("Records"));
         Assert.Contains("Archive Successful!", await admin.Get($"Records/Archive/{r.Guid}"));
         Assert.DoesNotContain(r.Lot, await admin.Get("Records"));
         Assert.Contains($"UnArchive/{r.Guid}", await admin.Get("Records/Archives"));
@@ -100,9 +103,9 @@ public class RecordsTests
     {
         var admin = await Site.SuperAdmin();
         var r = await Rec.Record(admin, (await Rec.Client(admin)).Id);
-        var confirm = await admin.Get(Regex.Match(Rec.Row(await admin.Get("Records"), r.Lot), "href=\"/(Records/ConfirmDeleteRecord[^\"]+)\"").Groups[1].Value);
-        Assert.Contains($"Delete seed lot {r.Lot}?", confirm);
-        Assert.Contains("Seedlot deleted successfully", await admin.Get($"Records/Delete/{r.Guid}"));
+        var confirm = Regex.Match(Rec.Row(await admin.Get("Records"), r.Lot), "href=\"/(Records/ConfirmDeleteRecord[^\"]+)\"").Groups[1].Value;
+        Assert.Contains($"Delete seed lot {r.Lot}?", await admin.Get(confirm));
+        Assert.Contains("Seedlot deleted successfully", await admin.Press(confirm, $"Records/Delete/{r.Guid}"));
         Assert.DoesNotContain(r.Lot, await admin.Get("Records"));
     }
 
@@ -161,6 +164,7 @@ public class RecordsTests
         var edit = await admin.Get($"records/Photos/Edit/{r.Id}/True/{photo}");
         var fields = Regex.Matches(edit, "name=\"(\\w+)\"[^>]*value=\"([^\"]*)\"").Select(m => (m.Groups[1].Value, System.Net.WebUtility.HtmlDecode(m.Groups[2].Value)))
             .Where(f => f.Item1 is not "Caption" and not "ClientVisible").Append(("Caption", "North field")).Append(("ClientVisible", "true"));
+        Assert.Contains("Photo of " + r.Lot, await admin.Post($"records/Photos/Edit/{r.Id}/True/{photo}", fields.Select(f => f.Item1 == "HistoryDate" ? (f.Item1, "notadate") : f).ToArray()));
         await admin.Post($"records/Photos/Edit/{r.Id}/True/{photo}", fields.ToArray());
         Assert.Contains("North field", await admin.Get($"Records/EditHistory/{r.Id}"));
 

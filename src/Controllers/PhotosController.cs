@@ -35,6 +35,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
                 
                 return Redirect(Url.RouteUrl(new { controller = "Records", action = "EditHistory", id = recordId }) + "#" + photoDivId);
             }
+            FillViewBag(recordId, isFromEdit);
             return View(model);
         }
 

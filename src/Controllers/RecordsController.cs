@@ -76,7 +76,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
             }
             catch (Exception x)
             {
-                model.Message = "(" + ERROR_INDEX + ") An Exception has occurred: " + x;
+                model.Message = "(" + ERROR_ARCHIVE_INDEX + ") An Exception has occurred: " + x;
             }
 
             return View("Index", model);
@@ -171,7 +171,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
         #endregion
 
         #region Archive
-        [Authorize]
+        [Authorize(Roles = "Admin")]
         public ActionResult Archive(System.Guid id)
         {
             try
@@ -191,7 +191,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
         #endregion
 
         #region Un-Archive
-        [Authorize]
+        [Authorize(Roles = "Admin")]
         public ActionResult UnArchive(System.Guid id)
         {
             try
@@ -211,7 +211,9 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
         #endregion
 
         #region Delete
-        [Authorize]
+        [Authorize(Roles = "Admin")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(Guid id)
         {
             try
@@ -269,6 +271,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
                         imgWidth = (int)(1080 * ((double)imgWidth / imgHeight));
                         imgHeight = 1080;
                     }
+                    img.Dispose();
                     file.InputStream.Seek(0, SeekOrigin.Begin);
 
                     ImageResizer.Instructions instructions = new ImageResizer.Instructions(string.Format("width={0}&height={1}&crop=none&format=jpg&quality=60", imgWidth, imgHeight));
