@@ -50,7 +50,8 @@ public class ScoutsTests
         await site.Post("Scouts/EditBundle/" + id, ("Id", id), ("Name", name + "x"), ("ScoutIds", b));
         html = await site.Get("Scouts/EditBundle/" + id);
         Assert.True(!Checked(html, "ScoutIds", a) && Checked(html, "ScoutIds", b) && html.Contains(name + "x"));
-        Assert.DoesNotContain(name, await site.Get("Scouts/DeleteBundle/" + id));
+        Assert.Contains("The Name field is required.", await site.Post("Scouts/EditBundle/" + id, ("Id", id), ("Name", "")));
+        Assert.DoesNotContain(name, await site.Press("Scouts/Index", "Scouts/DeleteBundle/" + id));
     }
 
     [Fact]

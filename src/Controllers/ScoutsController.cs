@@ -224,7 +224,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
                         else
                         {
                             ModelState.AddModelError("CreateScout_Create", "There was an error creating the bundle");
-                            scoutBundle.ScoutIds = String.Join(",", ScoutIds);
+                            scoutBundle.ScoutIds = String.Join(",", ScoutIds ?? new List<int>());
                             return View(scoutBundle);
                         }
                     }
@@ -235,7 +235,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
                 }
                 else
                 {
-                    scoutBundle.ScoutIds = String.Join(",", ScoutIds);
+                    scoutBundle.ScoutIds = String.Join(",", ScoutIds ?? new List<int>());
                     return View(scoutBundle);
                 }
 
@@ -291,12 +291,14 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
             {
                 ModelState.AddModelError("Exception", "An Exception has occurred: " + ex.ToString());
             }
-            bundle.ScoutIds = String.Join(",", ScoutIds);
+            bundle.ScoutIds = String.Join(",", ScoutIds ?? new List<int>());
             return View(bundle);
 
         }
 
         [Authorize(Roles = "Admin")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteBundle(int id)
         {
             try
