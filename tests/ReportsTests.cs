@@ -88,8 +88,10 @@ public class ReportsTests
     public async Task ExportSingleSeedLotHoldsAllItsRows()
     {
         var (admin, _, a, _) = await TwoRecords();
+        await Rec.Weed(admin, a.Id, "2024-06-02", "Chénopode"); // not ASCII
         var csv = Lines(await admin.Post($"Export/ExportSingleSeedLot/{a.Id}"));
-        Assert.Equal(4, csv.Length);
+        Assert.Equal(5, csv.Length);
+        Assert.Contains(csv, l => l.EndsWith("WeedName: Chénopode"));
         Assert.All(csv.Skip(1), l => Assert.StartsWith(a.Lot + ",", l));
         var empty = await Rec.Record(admin, "");
         Assert.Equal(Header, await admin.Post($"Export/ExportSingleSeedLot/{empty.Id}"));
