@@ -53,7 +53,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
         [Authorize(Roles = "Admin")]
         public ActionResult Edit(int recordId, bool isFromEdit, System.Guid? id, TentListItem model)
         {
-            if (model.Coordinates != null && model.Coordinates.Contains(","))
+            if (model.Coordinates != null)
             {
                 string[] coordSplit = model.Coordinates.Split(',');
                 int x = 0;
