@@ -33,7 +33,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
             return View();
         }
 
-        [System.Web.Mvc.HttpPost]
+        [HttpPost]
         public ActionResult LogOn(LogOnModel model, string returnUrl)
         {
             if (ModelState.IsValid)
@@ -232,7 +232,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
         [Authorize(Roles = "Admin")]
         public ActionResult Create(RegisterModel model)
         {
-            MembershipUser mummbershipUser = null;
+            MembershipUser membershipUser = null;
             try
             {
                 if (ModelState.IsValid)
@@ -241,7 +241,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
                     // Attempt to register the user
                     MembershipCreateStatus createStatus;
                     // Try member create
-                    mummbershipUser = Membership.CreateUser(model.UserName, model.Password, model.Email, null, null, true, null, out createStatus);
+                    membershipUser = Membership.CreateUser(model.UserName, model.Password, model.Email, null, null, true, null, out createStatus);
 
                     if (createStatus == MembershipCreateStatus.Success)
                     {
@@ -257,7 +257,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
                         {
                             Roles.CreateRole("Client");
                         }
-                        Roles.AddUserToRole(model.UserName, (string)model.role);
+                        Roles.AddUserToRole(model.UserName, model.role);
                     }
                     else
                     {
@@ -284,12 +284,12 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
 
             try
             {
-                AccountFactory.CreateClient(mummbershipUser.ProviderUserKey.ToString(), mummbershipUser.UserName);
+                AccountFactory.CreateClient(membershipUser.ProviderUserKey.ToString(), membershipUser.UserName);
                 CacheClass.DeleteItem(CacheClass.CLIENT_LIST);
                 return RedirectToAction("Index", new { message = "Account Created Successfully!" });
 
             } catch (Exception ex){
-                Membership.DeleteUser(mummbershipUser.UserName);
+                Membership.DeleteUser(membershipUser.UserName);
                 ModelState.AddModelError("Exception", "(" + ERROR_CREATE_POST_CLIENT.ToString() + ") An Exception has occurred: " + ex.ToString());
                 return View(model);
             }
@@ -304,13 +304,13 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
         {
             try
             {
-                MembershipUser mummbershipUser = Membership.GetUser(id);
+                MembershipUser membershipUser = Membership.GetUser(id);
                 var model = new RegisterModel
                 {
-                    UserId = mummbershipUser.ProviderUserKey.ToString(),
-                    UserName = mummbershipUser.UserName,
-                    Email = mummbershipUser.Email,
-                    role = Roles.GetRolesForUser(mummbershipUser.UserName)[0]
+                    UserId = membershipUser.ProviderUserKey.ToString(),
+                    UserName = membershipUser.UserName,
+                    Email = membershipUser.Email,
+                    role = Roles.GetRolesForUser(membershipUser.UserName)[0]
                 };
                 return View(model);
 
@@ -333,12 +333,12 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
 
                 if (ModelState.IsValid)
                 {
-                    MembershipUser mummbershipUser = Membership.GetUser(model.UserName);
-                    mummbershipUser.Email = model.Email;
-                    Membership.UpdateUser(mummbershipUser);
+                    MembershipUser membershipUser = Membership.GetUser(model.UserName);
+                    membershipUser.Email = model.Email;
+                    Membership.UpdateUser(membershipUser);
 
-                    Roles.RemoveUserFromRoles(mummbershipUser.UserName, Roles.GetRolesForUser(mummbershipUser.UserName));
-                    Roles.AddUserToRole(mummbershipUser.UserName, (string)model.role);
+                    Roles.RemoveUserFromRoles(membershipUser.UserName, Roles.GetRolesForUser(membershipUser.UserName));
+                    Roles.AddUserToRole(membershipUser.UserName, model.role);
                     CacheClass.DeleteItem(CacheClass.CLIENT_LIST);
 
                     if (model.UserName == User.Identity.Name)
@@ -368,9 +368,9 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
             {
             	int clientDelete = AccountFactory.DeleteClient(id);
                 if (clientDelete > 0) {
-                    MembershipUser mummbershipUser = Membership.GetUser(id);
-                    mummbershipUser.IsApproved = false;
-                    Membership.UpdateUser(mummbershipUser);
+                    MembershipUser membershipUser = Membership.GetUser(id);
+                    membershipUser.IsApproved = false;
+                    Membership.UpdateUser(membershipUser);
                     CacheClass.DeleteItem(CacheClass.CLIENT_LIST);
                     return RedirectToAction("Index", new { message = "Account has been successfully deleted" });
                 } else {
@@ -390,9 +390,9 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
             try {
                 int clientDelete = AccountFactory.UnDeleteClient(id);
                 if (clientDelete > 0) {
-                    MembershipUser mummbershipUser = Membership.GetUser(id);
-                    mummbershipUser.IsApproved = true;
-                    Membership.UpdateUser(mummbershipUser);
+                    MembershipUser membershipUser = Membership.GetUser(id);
+                    membershipUser.IsApproved = true;
+                    Membership.UpdateUser(membershipUser);
                     CacheClass.DeleteItem(CacheClass.CLIENT_LIST);
                     return RedirectToAction("Deleted", new { message = "Account has been successfully undeleted" });
                 }
