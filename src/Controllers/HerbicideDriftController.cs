@@ -34,14 +34,14 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
         {
             FillViewBag(recordId, isFromEdit);
 
-            var hl = new HerbicideDriftListItem {SeedLotId = RecordFactory.GetSeedLotIdForRecordId(recordId)};
+            var model = new HerbicideDriftListItem {SeedLotId = RecordFactory.GetSeedLotIdForRecordId(recordId)};
 
             if (id == null)
-                return View(hl);
+                return View(model);
 
-            var henuda = RecordFactory.HerbicideDriftListHelper.GetById((Guid) id);
+            var item = RecordFactory.HerbicideDriftListHelper.GetById((Guid) id);
 
-            return henuda == null ? View(hl) : View(henuda);
+            return item == null ? View(model) : View(item);
         }
 
         [Authorize(Roles = "Admin")]

@@ -51,8 +51,8 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
             {
                 try
                 {
-                    var lrnReturn = RecordFactory.SavePesticide(model);
-                    if (lrnReturn > 0)
+                    var result = RecordFactory.SavePesticide(model);
+                    if (result > 0)
                     {
 
                         return RedirectToAction("Index", new {recordId, isFromEdit});

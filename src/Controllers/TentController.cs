@@ -27,7 +27,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
         public ActionResult Details(System.Guid tentId, int recordId, bool isFromEdit, bool isFromCurrent)
         {
             FillViewBag(recordId, isFromEdit, isFromCurrent);
-            TentListItem model = ca.PriveRen.BraleRix.BusinessLogic.RecordFactory.TentListHelper.GetById(tentId);
+            TentListItem model = RecordFactory.TentListHelper.GetById(tentId);
             return View(model);
         }
 
