@@ -14,26 +14,26 @@ namespace ca.PriveRen.BraleRix.Website
         public const string SCOUT_BUNDLE_LIST = "ScoutBundleList";
 
         public static IEnumerable<CategoryListItem> CategoryList {
-            get { return (IEnumerable<CategoryListItem>)CacheClass.GetItem(CacheClass.CATEGORY_LIST); }
-            set { CacheClass.SetItem(CacheClass.CATEGORY_LIST, value); }
+            get { return (IEnumerable<CategoryListItem>)GetItem(CATEGORY_LIST); }
+            set { SetItem(CATEGORY_LIST, value); }
         }
 
         public static IEnumerable<ClientListItem> ClientList
         {
-            get { return (IEnumerable<ClientListItem>)CacheClass.GetItem(CacheClass.CLIENT_LIST); }
-            set { CacheClass.SetItem(CacheClass.CLIENT_LIST, value); }
+            get { return (IEnumerable<ClientListItem>)GetItem(CLIENT_LIST); }
+            set { SetItem(CLIENT_LIST, value); }
         }
 
         public static IEnumerable<ScoutListItem> ScoutList
         {
-            get { return (IEnumerable<ScoutListItem>)CacheClass.GetItem(CacheClass.SCOUT_LIST); }
-            set { CacheClass.SetItem(CacheClass.SCOUT_LIST, value); }
+            get { return (IEnumerable<ScoutListItem>)GetItem(SCOUT_LIST); }
+            set { SetItem(SCOUT_LIST, value); }
         }
 
         public static IEnumerable<ScoutBundleListItem> ScoutBundles
         {
-            get { return (IEnumerable<ScoutBundleListItem>)CacheClass.GetItem(CacheClass.SCOUT_BUNDLE_LIST); }
-            set { CacheClass.SetItem(CacheClass.SCOUT_BUNDLE_LIST, value); }
+            get { return (IEnumerable<ScoutBundleListItem>)GetItem(SCOUT_BUNDLE_LIST); }
+            set { SetItem(SCOUT_BUNDLE_LIST, value); }
         }
 
         public static Object GetItem(String key) {
@@ -41,16 +41,16 @@ namespace ca.PriveRen.BraleRix.Website
             Object item = context.Cache[key];
             if (item == null) {
                 switch (key) {
-                case CacheClass.CLIENT_LIST:
+                case CLIENT_LIST:
                     item = AccountFactory.GetClients(false);
                     break;
-                case CacheClass.CATEGORY_LIST:
+                case CATEGORY_LIST:
                     item = RecordFactory.GetCategoryList();
                     break;
-                case CacheClass.SCOUT_LIST:
+                case SCOUT_LIST:
                     item = ScoutFactory.GetScouts(false);
                     break;
-                case CacheClass.SCOUT_BUNDLE_LIST:
+                case SCOUT_BUNDLE_LIST:
                     item = ScoutFactory.GetScoutBundles();
                     break;
                 }

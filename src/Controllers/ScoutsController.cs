@@ -82,7 +82,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
 
                         if (ScoutFactory.SaveScout(null, scout.DeviceId, scout.Name) > 0)
                         {
-                            CacheClass.DeleteItem("ScoutList");
+                            CacheClass.DeleteItem(CacheClass.SCOUT_LIST);
                             return RedirectToAction("Index", new { message = "Scout Created Successfully!" });
                         }
                         else
@@ -140,7 +140,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
                 {
                     if (ScoutFactory.SaveScout(scout.Id, scout.DeviceId, scout.Name) > 0)
                     {
-                        CacheClass.DeleteItem("ScoutList");
+                        CacheClass.DeleteItem(CacheClass.SCOUT_LIST);
                         return RedirectToAction("Index", new { message = "Scout Updated Successfully!" });
                     }
                     else
@@ -163,7 +163,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
             {
                 if (ScoutFactory.Activate(id) > 0)
                 {
-                    CacheClass.DeleteItem("ScoutList");
+                    CacheClass.DeleteItem(CacheClass.SCOUT_LIST);
                     return RedirectToAction("InActive", new { message = "Scout has been Re-activated and is Available for use!" });
                 }
                 else
@@ -184,7 +184,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
             {
                 if (ScoutFactory.Deactivate(id) > 0)
                 {
-                    CacheClass.DeleteItem("ScoutList");
+                    CacheClass.DeleteItem(CacheClass.SCOUT_LIST);
                     return RedirectToAction("Index", new { message = "Scout has been De-activated and removed from current reports!" });
                 }
                 else
@@ -218,7 +218,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
                     {
                         if (ScoutFactory.SaveBundle(null, scoutBundle.Name, ScoutIds) > 0)
                         {
-                            CacheClass.DeleteItem("ScoutBundleList");
+                            CacheClass.DeleteItem(CacheClass.SCOUT_BUNDLE_LIST);
                             return RedirectToAction("Index", new { message = "Scout Created Successfully!" });
                         }
                         else
@@ -278,7 +278,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
                 {
                     if (ScoutFactory.SaveBundle(bundle.Id, bundle.Name, ScoutIds) > 0)
                     {
-                        CacheClass.DeleteItem("ScoutBundleList");
+                        CacheClass.DeleteItem(CacheClass.SCOUT_BUNDLE_LIST);
                         return RedirectToAction("Index", new { message = "Bundle Updated Successfully!" });
                     }
                     else
@@ -305,7 +305,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
             {
                 if (ScoutFactory.DeleteBundle(id) > 0)
                 {
-                    CacheClass.DeleteItem("ScoutBundleList");
+                    CacheClass.DeleteItem(CacheClass.SCOUT_BUNDLE_LIST);
                     return RedirectToAction("Index", new { message = "The bundle has been deleted!" });
                 }
                 else
