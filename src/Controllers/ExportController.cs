@@ -273,7 +273,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
         private FileContentResult ReturnCSV(string csv, string type)
         {
             //ready to send to user
-            var result = System.Text.Encoding.UTF8.GetBytes(csv);
+            var result = Encoding.UTF8.GetBytes(csv);
 
             //filename send back generic file name based on date and time of day
             string role = "";

@@ -172,7 +172,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
 
         #region Archive
         [Authorize(Roles = "Admin")]
-        public ActionResult Archive(System.Guid id)
+        public ActionResult Archive(Guid id)
         {
             try
             {
@@ -192,7 +192,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
 
         #region Un-Archive
         [Authorize(Roles = "Admin")]
-        public ActionResult UnArchive(System.Guid id)
+        public ActionResult UnArchive(Guid id)
         {
             try
             {
@@ -493,7 +493,7 @@ namespace ca.PriveRen.BraleRix.Website.Controllers
 
         #region Create Sublot
         [Authorize(Roles="Admin")]
-        public ActionResult CreateSublot(System.Guid id)
+        public ActionResult CreateSublot(Guid id)
         {
             try
             {
