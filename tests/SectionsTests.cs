@@ -2,7 +2,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Jobs 25-41: the record sections (list, add, edit, delete), pesticide products, field walk map, tents.</summary>
+/// <summary>The record sections (list, add, edit, delete), pesticide products, field walk map, tents.</summary>
 public class SectionsTests
 {
     static async Task<int> NewRecord(Site admin, string clientId = "")
