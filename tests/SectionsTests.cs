@@ -63,6 +63,22 @@ public class SectionsTests
     }
 
     [Fact]
+    public async Task FirstVisitToAListDeletesItsFirstRow()
+    {
+        var admin = await Site.SuperAdmin();
+        int record = await NewRecord(admin);
+        string first = Site.Unique("w"), second = Site.Unique("w");
+        await Submit(admin, $"records/Weeds/Edit/{record}/False", ("WeedName", first), ("HistoryDate", "2026-05-02"));
+        var id = Key(await Submit(admin, $"records/Weeds/Edit/{record}/False", ("WeedName", second), ("HistoryDate", "2026-05-01")), "Weeds", "Edit", record);
+
+        var fresh = await Site.SuperAdmin(); // no anti-forgery cookie yet: the list sets it while it writes a form per row
+        var list = await fresh.Press($"records/Weeds/Index/{record}/False", $"records/Weeds/Delete/{record}/False/{id}");
+        Assert.Equal(HttpStatusCode.OK, fresh.LastStatus);
+        Assert.DoesNotContain(first, list);
+        Assert.Contains(second, list);
+    }
+
+    [Fact]
     public async Task TentCoordinatesAreCheckedAndDetailsShown()
     {
         var admin = await Site.SuperAdmin();
